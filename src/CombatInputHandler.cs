@@ -5,8 +5,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Handles player input during combat: the arrow/fire buttons and WASD keyboard
-/// shortcuts. Arrows drive a local cursor on a 3x3 grid. While mines are being
-/// placed, the cursor is sent to CombatManager.UpdatePlayerCursor; in any other
+/// shortcuts. Arrows drive a local cursor on a 3x3 grid. While the player attacks,
+/// the cursor aims through CombatManager.UpdatePlayerCursor; in any other
 /// phase it goes to CombatManager.UpdatePlayerGridPosition.
 /// </summary>
 public class CombatInputHandler : MonoBehaviour
@@ -76,8 +76,8 @@ public class CombatInputHandler : MonoBehaviour
 
     private void HandlePhaseChanged(CombatPhase phase)
     {
-        // Any phase change, including entering or leaving mine placement, recenters the cursor to
-        // (1,1).
+        // Any phase change, including entering or leaving the player's attack, recenters the cursor
+        // to (1,1).
         _cursorPos = new Vector2Int(1, 1);
     }
 
@@ -106,7 +106,7 @@ public class CombatInputHandler : MonoBehaviour
 
         // The phase is read at move time, so a reset cursor goes to whichever target the current
         // phase selects.
-        if (CombatManager.Instance.CurrentPhase == CombatPhase.PlacingMines)
+        if (CombatManager.Instance.CurrentPhase == CombatPhase.PlayerAttack)
             CombatManager.Instance.UpdatePlayerCursor(_cursorPos);
         else
             CombatManager.Instance.UpdatePlayerGridPosition(_cursorPos);

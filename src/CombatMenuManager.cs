@@ -146,8 +146,8 @@ public class CombatMenuManager : MonoBehaviour
             foreach (ItemData consumable in consumables)
             {
                 if (consumable == null) continue;
-                // Only consumables marked for combat use are offered here.
-                if (consumable.consumeUse != ConsumableUse.Combat) continue;
+                // Only the healing consumables are offered here, since ApplyConsumable restores.
+                if (consumable.consumeUse != ItemData.ConsumeUse.Heal) continue;
                 
                 CombatAbilityEntry entry = Instantiate(abilityEntryPrefab, contentParent);
                 entry.Setup(this, consumable);

@@ -18,13 +18,13 @@ public class DeckAbilityEntry : MonoBehaviour
     private DeckPageManager _manager;
     private bool _fromDeck;
 
-    public void Setup(DeckPageManager manager, ItemData ability, bool fromDeck)
+    public void Setup(DeckPageManager manager, ItemData ability, bool isInDeck)
     {
         // Fields are stored before the null check, so a null ability still sets Ability, and
         // clicks would pass null up.
         _manager  = manager;
         Ability   = ability;
-        _fromDeck = fromDeck;
+        _fromDeck = isInDeck;
         
         if (ability == null)
         {

@@ -1,0 +1,18 @@
+using System;
+
+/// <summary>
+/// Starts the game on the engine stand-in and reads the player's commands, one a line. The first
+/// argument, when given, is the folder for the save and the settings.
+/// </summary>
+public static class Program
+{
+    public static void Main(string[] args)
+    {
+        var host = new GameHost(args.Length > 0 ? args[0] : null, Console.Out);
+        Console.WriteLine("Started. Commands: show, click NAME [N], slide NAME VALUE, key w|a|s|d, wait SECONDS, pause, resume, focus on|off, resize W H, safearea X Y W H, quit");
+        string line;
+        while (host.Running && (line = Console.ReadLine()) != null)
+            host.Run(line);
+        if (host.Running) host.Run("quit");
+    }
+}
