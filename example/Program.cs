@@ -8,8 +8,8 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        var host = new GameHost(args.Length > 0 ? args[0] : null, Console.Out);
         Console.WriteLine("Started. Commands: show, click NAME [N], slide NAME VALUE, key w|a|s|d, wait SECONDS, pause, resume, focus on|off, resize W H, safearea X Y W H, quit");
+        var host = new GameHost(args.Length > 0 ? args[0] : null, Console.Out);
         string line;
         while (host.Running && (line = Console.ReadLine()) != null)
             host.Run(line);

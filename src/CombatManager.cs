@@ -218,9 +218,10 @@ public class CombatManager : MonoBehaviour
         }
         else
         {
-            // Non-minefield turns start the reticle at the centre; minefield turns instead move
-            // the player to the pattern's start.
+            // Non-minefield turns start the reticle and the player at the centre, where the grid
+            // shows them; minefield turns instead move the player to the pattern's start.
             _enemyReticlePos = new Vector2Int(1, 1);
+            CharacterManager.Instance.Stats.gridPosition = new Vector2Int(1, 1);
         }
 
         GameEvents.OnPhaseChanged?.Invoke(_currentPhase);

@@ -236,7 +236,8 @@ public class SettingsManager : MonoBehaviour
 
     public void OpenReadme()
     {
-        GameEvents.OnTabChanged?.Invoke(readmeTabIndex);
+        // SetTab switches the page and raises OnTabChanged itself.
+        TabManager.Instance.SetTab(readmeTabIndex);
     }
 
     //Debug Buttons

@@ -38,11 +38,48 @@ public sealed class Play : IDisposable
         return _output.ToString().Substring(from);
     }
 
+    /// <summary>Everything printed since the start.</summary>
+    public string All => _output.ToString();
+
     /// <summary>The line of `show` for the object of that name, such as "Money: \"10\"".</summary>
     public string Line(string name)
         => Do("show").Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith(name + ":") || l == name);
 
     public CharacterStats Stats => CharacterManager.Instance.Stats;
+    public static GameData Data => GameScene.Data;
+    public int Tab => TabManager.Instance.GetCurrentTabIndex();
+
+    /// <summary>Every encounter is a fight with this enemy, which stays where it is put.</summary>
+    public void Only(EnemyData enemy)
+    {
+        foreach (EncounterManager.EncounterTier tier in Data.Tiers) { tier.enemyPool = new[] { enemy }; tier.bossPool = null; }
+        Set(EncounterManager.Instance, "combatEncounterRate", 1f);
+        enemy.speedRange = new Vector2Int(60, 60);
+    }
+
+    /// <summary>Starts a fight with the enemy from the settings' Debug Encounter: the combat menu opens.</summary>
+    public string Fight(EnemyData enemy)
+    {
+        Only(enemy);
+        return Do("click Settings", "click DebugEncounter", "click Fight");
+    }
+
+    /// <summary>The player's turn: the card (if any), Attack, the countdown, Fire at the aim, the result.</summary>
+    public string PlayerTurn(string card, params string[] aim)
+    {
+        string shown = card != null ? Do("click " + card) : "";
+        shown += Do("click Attack", "wait 3.1");
+        foreach (string key in aim) shown += Do("key " + key);
+        return shown + Do("click Fire", "wait 1.6");
+    }
+
+    /// <summary>The enemy's turn: the countdown, the player's moves, the timer, the result.</summary>
+    public string EnemyTurn(params string[] moves)
+    {
+        string shown = Do("wait 3.1");
+        foreach (string key in moves) shown += Do("key " + key);
+        return shown + Do("wait 5", "wait 1.6");
+    }
 
     public string SaveFile => File.ReadAllText(Path.Combine(Folder, "save.json"));
 
