@@ -25,7 +25,7 @@ public class GameHost
         EngineHost.Reset();
         if (dataFolder != null) Application.persistentDataPath = Path.GetFullPath(dataFolder);
         Screen.SetResolution(400, 800, false);
-        Screen.safeArea = new Rect(0f, 0f, 400f, 800f);
+        EngineHost.SafeArea = null;
         GameScene.Register();
         EngineHost.LoadScene(GameScene.Name);
         EngineHost.Frame();
@@ -54,9 +54,9 @@ public class GameHost
             case "focus": EngineHost.Broadcast("OnApplicationFocus", rest == "on"); break;
             case "resize":
                 Screen.SetResolution(Int(words, 1), Int(words, 2), false);
-                Screen.safeArea = new Rect(0f, 0f, Int(words, 1), Int(words, 2));
+                EngineHost.SafeArea = null;
                 break;
-            case "safearea": Screen.safeArea = new Rect(Int(words, 1), Int(words, 2), Int(words, 3), Int(words, 4)); break;
+            case "safearea": EngineHost.SafeArea = new Rect(Int(words, 1), Int(words, 2), Int(words, 3), Int(words, 4)); break;
             case "quit": Application.Quit(); return;
             default: Say("commands: show, click NAME [N], slide NAME VALUE, key w|a|s|d, wait SECONDS, pause, resume, focus on|off, resize W H, safearea X Y W H, quit"); return;
         }

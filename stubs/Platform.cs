@@ -53,18 +53,12 @@ namespace UnityEngine
 
     public static class Screen
     {
-        private static Rect? _safeArea;
-
         public static int width { get; private set; } = 400;
         public static int height { get; private set; } = 800;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
         /// <summary>The whole screen unless the host sets a safe area.</summary>
-        public static Rect safeArea
-        {
-            get => _safeArea ?? new Rect(0f, 0f, width, height);
-            set => _safeArea = value;
-        }
+        public static Rect safeArea => EngineHost.SafeArea ?? new Rect(0f, 0f, width, height);
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {

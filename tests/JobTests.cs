@@ -269,10 +269,8 @@ public class JobTests
     {
         using var play = new Play();
         play.Do("click Inventory");
-        string popup = "";
-        GameEvents.OnStatsChanged?.Invoke(play.Stats);
         InventoryManager.Instance.AddItem(Play.Data.Items["potion"]);
-        popup = play.Do("show");
+        string popup = play.Do("show");
         Assert.Contains("tab 10 Merge", popup);
         Assert.Contains("OldName: \"Potion\"", popup);
         Assert.Contains("NewName: \"Hi-Potion\"", popup);
@@ -417,7 +415,7 @@ public class JobTests
     public void J18_TheWindowKeepsItsAspectAndThePanelTheSafeArea()
     {
         using var play = new Play();
-        Assert.Contains("window 500x1000", play.Do("resize 700 1000", "show"));
+        Assert.Contains("window 500x1000 alpha 1.00 topmost off root panel (0.00, 0.00)-(1.00, 1.00)", play.Do("resize 700 1000", "show"));
         Assert.Contains("root panel (0.00, 0.05)-(1.00, 0.95)", play.Do("safearea 0 50 500 900", "show"));
     }
 
