@@ -13,7 +13,6 @@ namespace UnityEngine
         internal bool isRoot;
 
         public Transform transform { get; internal set; }
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelfValue;
 
         /// <summary>A new object is a root of the scene being built or run.</summary>

@@ -27,8 +27,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
 
         public static implicit operator bool(Object obj) => obj != null;
-
-        public override string ToString() => name;
     }
 
     public class ScriptableObject : Object
