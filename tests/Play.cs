@@ -98,6 +98,7 @@ public sealed class Play : IDisposable
 
     public void Dispose()
     {
+        Assert.DoesNotContain("[Exception]", All);
         EngineHost.Unload();
         try { Directory.Delete(Folder, true); } catch (IOException) { }
     }
