@@ -154,11 +154,7 @@ public class JobTests
     public void J7_AfterAMinefieldTurnAPlayerStandingStillIsHit()
     {
         using var play = new Play();
-        play.Only(Play.Data.Golem);
-        Play.Data.Golem.minePatternIds = new[] { 0 };
-        Play.Set(CombatManager.Instance, "bossMinefieldChance", 1f);
-        play.Do("click Settings", "click DebugEncounter", "click Fight");
-        play.PlayerTurn(null);
+        play.MinefieldFight(0);
         play.EnemyTurn("d", "s", "s", "d");
         Play.Set(CombatManager.Instance, "bossMinefieldChance", 0f);
         play.PlayerTurn(null);
@@ -170,11 +166,7 @@ public class JobTests
     public void J8_AMinefieldTurnIsEscapedByReachingTheGoal()
     {
         using var play = new Play();
-        play.Only(Play.Data.Golem);
-        Play.Data.Golem.minePatternIds = new[] { 0 };
-        Play.Set(CombatManager.Instance, "bossMinefieldChance", 1f);
-        play.Do("click Settings", "click DebugEncounter", "click Fight");
-        play.PlayerTurn(null);
+        play.MinefieldFight(0);
         Assert.Equal(9, CombatManager.Instance._enemyCurrentHP);
 
         string field = play.Do("wait 3.1", "show");

@@ -64,6 +64,29 @@ public sealed class Play : IDisposable
         return Do("click Settings", "click DebugEncounter", "click Fight");
     }
 
+    /// <summary>
+    /// A fight with the Mine Golem, whose every turn is that mine pattern, through the player's
+    /// first turn: the enemy's minefield turn has begun.
+    /// </summary>
+    public void MinefieldFight(int patternId)
+    {
+        Only(Data.Golem);
+        Data.Golem.minePatternIds = new[] { patternId };
+        Set(CombatManager.Instance, "bossMinefieldChance", 1f);
+        Do("click Settings", "click DebugEncounter", "click Fight");
+        PlayerTurn(null);
+    }
+
+    /// <summary>Wins a fight with a one-HP Slime that drops that item: the loot popup is open.</summary>
+    public void WinDropping(string itemId)
+    {
+        Data.Slime.maxHP = 1;
+        Data.Slime.possibleDrops = Data.List(itemId);
+        Data.Slime.dropChance = 1f;
+        Fight(Data.Slime);
+        PlayerTurn(null);
+    }
+
     /// <summary>The player's turn: the card (if any), Attack, the countdown, Fire at the aim, the result.</summary>
     public string PlayerTurn(string card, params string[] aim)
     {

@@ -67,11 +67,7 @@ public class RuleTests
     public void AMergeInAFightWaitsUntilTheLootIsClosed()
     {
         using var play = new Play();
-        Play.Data.Slime.maxHP = 1;
-        Play.Data.Slime.possibleDrops = Play.Data.List("potion");
-        Play.Data.Slime.dropChance = 1f;
-        play.Fight(Play.Data.Slime);
-        play.PlayerTurn(null);
+        play.WinDropping("potion");
         Assert.Equal(11, play.Tab);
         Assert.Equal(new[] { "bread", "hi_potion" }, InventoryManager.Instance.GetConsumables().Select(i => i.id));
         Assert.Contains("[Sound] sfxMerge", play.Do("click Close"));
@@ -84,11 +80,7 @@ public class RuleTests
     public void AnAbilityDropGoesToTheAbilityInventory()
     {
         using var play = new Play();
-        Play.Data.Slime.maxHP = 1;
-        Play.Data.Slime.possibleDrops = Play.Data.List("fireball");
-        Play.Data.Slime.dropChance = 1f;
-        play.Fight(Play.Data.Slime);
-        play.PlayerTurn(null);
+        play.WinDropping("fireball");
         Assert.Equal(2, DeckManager.Instance.GetAbilityInventory().Count(i => i.id == "fireball"));
         Assert.Equal(5, InventoryManager.Instance.GetConsumables().Count + InventoryManager.Instance.GetWeapons().Count
             + InventoryManager.Instance.GetArmor().Count);
@@ -172,11 +164,7 @@ public class RuleTests
     public void TheMinefieldHitsOnAnArmedCellAndOnTimeOutOffTheGoal()
     {
         using var play = new Play();
-        play.Only(Play.Data.Golem);
-        Play.Data.Golem.minePatternIds = new[] { 0 };
-        Play.Set(CombatManager.Instance, "bossMinefieldChance", 1f);
-        play.Do("click Settings", "click DebugEncounter", "click Fight");
-        play.PlayerTurn(null);
+        play.MinefieldFight(0);
         Assert.Contains("Text: \"HIT!\"", play.Do("wait 3.1", "key d", "key d", "show"));
         play.Do("wait 1.6");
         Assert.Equal(3, play.Stats.currentHP);
@@ -190,11 +178,7 @@ public class RuleTests
     public void ABlinkingGroupHitsThePlayerStandingOnItWhenItArms()
     {
         using var play = new Play();
-        play.Only(Play.Data.Golem);
-        Play.Data.Golem.minePatternIds = new[] { 18 };
-        Play.Set(CombatManager.Instance, "bossMinefieldChance", 1f);
-        play.Do("click Settings", "click DebugEncounter", "click Fight");
-        play.PlayerTurn(null);
+        play.MinefieldFight(18);
         string countdown = play.Do("wait 1", "key d", "key s", "show");
         Assert.Contains("Cell4: image Safe", countdown);
         Assert.Contains("Text: \"HIT!\"", play.Do("wait 2.2", "show"));
