@@ -28,11 +28,11 @@ namespace UnityEngine
     {
         private static string _persistentDataPath;
 
-        /// <summary>A per-user folder unless the host sets one.</summary>
+        /// <summary>A per-user folder unless the host sets one; either is made if missing.</summary>
         public static string persistentDataPath
         {
-            get => _persistentDataPath ??= Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), AppDomain.CurrentDomain.FriendlyName);
+            get => _persistentDataPath ??= Directory.CreateDirectory(Path.Combine(
+                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), AppDomain.CurrentDomain.FriendlyName)).FullName;
             set
             {
                 _persistentDataPath = value;
