@@ -93,6 +93,9 @@ public class SettingsManager : MonoBehaviour
 
         //Checkboxes
 
+        // The stored choice is applied to the window first, as the x-ray alpha is above.
+        if (uniWindowController != null)
+            uniWindowController.isTopmost = PlayerPrefs.GetInt(checkboxAKey, 1) == 1;
         _checkboxA = uniWindowController != null ? uniWindowController.isTopmost : PlayerPrefs.GetInt(checkboxAKey, 1) == 1;
         _checkboxB = PlayerPrefs.GetInt(checkboxBKey, 1) == 1;
 

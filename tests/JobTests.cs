@@ -318,29 +318,28 @@ public class JobTests
     public void J15_SettingsSetTheMixerAndTheWindowAndAreRemembered()
     {
         using var play = new Play();
-        string screen = play.Do("click Settings", "slide Music 0.5", "slide Sfx 0", "slide Xray 0.4", "slide Mode 3",
-            "click AlwaysOnTop", "click CheckboxB", "show");
+        string screen = play.Do("click Settings", "show");
+        Assert.Contains("topmost on", screen);
+        Assert.Contains("AlwaysOnTop: [button]\n    Check: image Checked\n  CheckboxB: [button]\n    Check: image Checked", screen.Replace("\r", ""));
+
+        screen = play.Do("slide Music 0.5", "slide Sfx 0", "slide Xray 0.4", "slide Mode 3", "click AlwaysOnTop", "click CheckboxB", "show");
         var mixer = Play.Get<UnityEngine.Audio.AudioMixer>(AudioManager.Instance, "mixer");
         mixer.GetFloat("MusicVolume", out float music);
         mixer.GetFloat("SfxVolume", out float sfx);
         Assert.Equal(-6.02f, music, 0.01f);
         Assert.Equal(-80f, sfx, 0.01f);
-        Assert.Contains("alpha 0.40 topmost on", screen);
-        Assert.Contains("AlwaysOnTop: [button]", screen);
-        Assert.Equal("Checked", Play.Get<UnityEngine.UI.Image>(SettingsManager.Instance, "checkboxAImage").sprite.name);
-        Assert.Equal("Unchecked", Play.Get<UnityEngine.UI.Image>(SettingsManager.Instance, "checkboxBImage").sprite.name);
+        Assert.Contains("alpha 0.40 topmost off", screen);
+        Assert.Contains("AlwaysOnTop: [button]\n    Check: image Unchecked\n  CheckboxB: [button]\n    Check: image Unchecked", screen.Replace("\r", ""));
         Assert.Equal(GameMode.ManualHunger, EncounterManager.Instance.Mode);
-        string prefs = File.ReadAllText(Path.Combine(play.Folder, "PlayerPrefs.json"));
-        Assert.Contains("\"Setting_CheckboxA\": 1", prefs);
 
         play.Do("quit");
         play.Start();
         screen = play.Do("click Settings", "show");
-        Assert.Contains("alpha 0.40", screen);
+        Assert.Contains("alpha 0.40 topmost off", screen);
         Assert.Contains("Music: slider 0.5 (0..1)", screen);
         Assert.Contains("Mode: slider 3 (0..4)", screen);
         Assert.Equal(GameMode.ManualHunger, EncounterManager.Instance.Mode);
-        Assert.Equal("Unchecked", Play.Get<UnityEngine.UI.Image>(SettingsManager.Instance, "checkboxBImage").sprite.name);
+        Assert.Contains("AlwaysOnTop: [button]\n    Check: image Unchecked\n  CheckboxB: [button]\n    Check: image Unchecked", screen.Replace("\r", ""));
     }
 
     [Fact]
@@ -407,7 +406,7 @@ public class JobTests
     public void J18_TheWindowKeepsItsAspectAndThePanelTheSafeArea()
     {
         using var play = new Play();
-        Assert.Contains("window 500x1000 alpha 1.00 topmost off root panel (0.00, 0.00)-(1.00, 1.00)", play.Do("resize 700 1000", "show"));
+        Assert.Contains("window 500x1000 alpha 1.00 topmost on root panel (0.00, 0.00)-(1.00, 1.00)", play.Do("resize 700 1000", "show"));
         Assert.Contains("root panel (0.00, 0.05)-(1.00, 0.95)", play.Do("safearea 0 50 500 900", "show"));
     }
 
