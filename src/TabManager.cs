@@ -38,6 +38,8 @@ public class TabManager : MonoBehaviour {
         }
         // Reselecting the current page neither refreshes visibility nor raises OnTabChanged.
         if (_currentTabIndex == tabIndex) return;
+        // Leaving page 10 closes the merge popup, so a later merge can show its own.
+        if (_currentTabIndex == 10) _mergePopupOpen = false;
 
         _currentTabIndex = tabIndex;
         UpdatePageVisibility();

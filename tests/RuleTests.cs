@@ -54,6 +54,21 @@ public class RuleTests
     }
 
     [Fact]
+    public void AnEncounterOverTheMergePopupLeavesALaterMergeItsPopup()
+    {
+        using var play = new Play();
+        play.Only(Play.Data.Slime);
+        ItemData sword = Play.Data.Items["sword"];
+        for (int i = 0; i < 2; i++) InventoryManager.Instance.AddItem(sword);
+        Assert.Equal(10, play.Tab);
+        while (play.Tab == 10) play.Do("wait 10");
+        play.Do("click Flee");
+        for (int i = 0; i < 3; i++) InventoryManager.Instance.AddItem(sword);
+        Assert.Contains("NewName: \"Iron Sword\"", play.Do("show"));
+        Assert.Equal(10, play.Tab);
+    }
+
+    [Fact]
     public void CardsMergeAcrossTheDeckAndTheAbilityInventoryDeckCopiesFirst()
     {
         using var play = new Play();
