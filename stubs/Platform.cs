@@ -20,7 +20,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
         public static double timeAsDouble { get; internal set; }
-        public static float time => (float)timeAsDouble;
         public static double realtimeSinceStartupAsDouble => timeAsDouble;
     }
 

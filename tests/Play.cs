@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -18,9 +17,9 @@ public sealed class Play : IDisposable
     public readonly string Folder;
     public GameHost Host { get; private set; }
 
-    public Play(string folder = null)
+    public Play()
     {
-        Folder = folder ?? Directory.CreateTempSubdirectory("game").FullName;
+        Folder = Directory.CreateTempSubdirectory("game").FullName;
         Start();
     }
 
@@ -40,10 +39,6 @@ public sealed class Play : IDisposable
 
     /// <summary>Everything printed since the start.</summary>
     public string All => _output.ToString();
-
-    /// <summary>The line of `show` for the object of that name, such as "Money: \"10\"".</summary>
-    public string Line(string name)
-        => Do("show").Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith(name + ":") || l == name);
 
     public CharacterStats Stats => CharacterManager.Instance.Stats;
     public static GameData Data => GameScene.Data;

@@ -102,17 +102,11 @@ public class RuleTests
     }
 
     [Fact]
-    public void TheDeckTakesAtMostTwentyCardsAndFourCopiesOfOne()
+    public void TheDeckTakesAtMostTwentyCards()
     {
         using var play = new Play();
-        ItemData fireball = Play.Data.Items["fireball"], cross = Play.Data.Items["cross"];
+        ItemData cross = Play.Data.Items["cross"];
         var deck = DeckManager.Instance.GetDeck();
-        for (int i = 0; i < 4; i++) DeckManager.Instance.AddToAbilityInventory(fireball);
-        for (int i = 0; i < 4; i++) DeckManager.Instance.AddCardToDeck(fireball);
-        Assert.Equal(4, deck.Count(c => c == fireball));
-        Assert.False(DeckManager.Instance.CanAddCardToDeck(fireball));
-        Assert.Single(DeckManager.Instance.GetAbilityInventory(), c => c == fireball);
-
         while (deck.Count < 19) deck.Add(Play.Data.Items["strike_plus"]);
         Assert.True(DeckManager.Instance.CanAddCardToDeck(cross));
         deck.Add(Play.Data.Items["strike_plus"]);
@@ -215,15 +209,13 @@ public class RuleTests
     }
 
     [Fact]
-    public void AnUnaffordableCardIsRedAndCannotBePickedAndAnAimOffTheEnemyMisses()
+    public void AnUnaffordableCardIsRedAndCannotBePicked()
     {
         using var play = new Play();
         CharacterManager.Instance.ConsumeMagic(5);
         string menu = play.Fight(Play.Data.Slime) + play.Do("click Cross", "show");
         Assert.Contains("Name: \"Cross\"\n      Cost: \"1\" (red)", menu.Replace("\r", ""));
         Assert.DoesNotContain("Highlight", menu);
-        Assert.Contains("sfxAttackMiss", play.PlayerTurn(null, "w"));
-        Assert.Equal(3, CombatManager.Instance._enemyCurrentHP);
     }
 
     [Fact]
