@@ -15,6 +15,8 @@ using UnityEngine.UI;
 /// </summary>
 public class GameHost
 {
+    public const string Commands = "show, click NAME [N], slide NAME VALUE, key w|a|s|d, wait SECONDS, pause, resume, focus on|off, resize W H, safearea X Y W H, quit";
+
     private readonly TextWriter _output;
 
     /// <summary>dataFolder, when given, holds the save and the settings.</summary>
@@ -58,7 +60,7 @@ public class GameHost
                 break;
             case "safearea": EngineHost.SafeArea = new Rect(Int(words, 1), Int(words, 2), Int(words, 3), Int(words, 4)); break;
             case "quit": Application.Quit(); return;
-            default: Say("commands: show, click NAME [N], slide NAME VALUE, key w|a|s|d, wait SECONDS, pause, resume, focus on|off, resize W H, safearea X Y W H, quit"); return;
+            default: Say("commands: " + Commands); return;
         }
         Step();
     }

@@ -8,7 +8,7 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        Console.WriteLine("Started. Commands: show, click NAME [N], slide NAME VALUE, key w|a|s|d, wait SECONDS, pause, resume, focus on|off, resize W H, safearea X Y W H, quit");
+        Console.WriteLine("Started. Commands: " + GameHost.Commands);
         var host = new GameHost(args.Length > 0 ? args[0] : null, Console.Out);
         string line;
         while (host.Running && (line = Console.ReadLine()) != null)

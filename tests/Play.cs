@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -65,10 +64,9 @@ public sealed class Play : IDisposable
     /// </summary>
     public void MinefieldFight(int patternId)
     {
-        Only(Data.Golem);
         Data.Golem.minePatternIds = new[] { patternId };
         Set(CombatManager.Instance, "bossMinefieldChance", 1f);
-        Do("click Settings", "click DebugEncounter", "click Fight");
+        Fight(Data.Golem);
         PlayerTurn(null);
     }
 
@@ -104,15 +102,7 @@ public sealed class Play : IDisposable
     /// <summary>Arranges a private field of a running component, as a test's setup.</summary>
     public static void Set(object target, string field, object value) => GameScene.Set(target, field, value);
 
-    public static T Get<T>(object target, string field)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
+    public static T Get<T>(object target, string field) => (T)GameScene.Field(target, field).GetValue(target);
 
     public void Dispose()
     {
