@@ -291,7 +291,8 @@ public class CharacterFaceController : MonoBehaviour
             yield return new WaitForSeconds(blinkDuration);
             // Checked again because the image can be destroyed during the blink.
             if (eyesImage == null) continue;
-            eyesImage.sprite = _restingEyes;
+            // Before the first stats change there are no resting eyes yet; the neutral ones stand in.
+            eyesImage.sprite = _restingEyes != null ? _restingEyes : eyeNeutral;
         }
     }
 

@@ -422,12 +422,14 @@ public class CharacterManager : MonoBehaviour
 
         EquippedWeapon = weapon;
         RecalculateStats();
+        BroadcastStats();
     }
 
     public void UnequipWeapon()
     {
         EquippedWeapon = null;
         RecalculateStats();
+        BroadcastStats();
     }
 
     public void EquipArmor(ItemData armor)
@@ -438,12 +440,14 @@ public class CharacterManager : MonoBehaviour
 
         EquippedArmor = armor;
         RecalculateStats();
+        BroadcastStats();
     }
 
     public void UnequipArmor()
     {
         EquippedArmor = null;
         RecalculateStats();
+        BroadcastStats();
     }
 
     // ------------------------------------------------------------------

@@ -136,9 +136,8 @@ public class EncounterManager : MonoBehaviour
                 Debug.LogWarning("EncounterManager: CharacterManager.Instance is null; cannot spend hunger.");
                 return;
             }
-            // An attempt with zero hunger does nothing. Hunger is spent before the isInEncounter
-            // check, so a press during an encounter still costs 1.
-            if (CharacterManager.Instance.Stats.currentHunger <= 0) return;
+            // An attempt with zero hunger, or during an encounter, does nothing and costs nothing.
+            if (isInEncounter || CharacterManager.Instance.Stats.currentHunger <= 0) return;
             CharacterManager.Instance.ConsumeHunger(1);
         }
 

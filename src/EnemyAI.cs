@@ -26,6 +26,8 @@ public class EnemyAI : MonoBehaviour
         GameEvents.OnCombatStarted -= Init;
         GameEvents.OnPhaseChanged -= HandlePhaseChanged;
         GameEvents.OnCombatEnded -= HandleCombatEnded;
+        // A combat started while disabled is missed, so the next phase takes its enemy afresh.
+        _data = null;
         StopAI();
     }
 
@@ -66,9 +68,9 @@ public class EnemyAI : MonoBehaviour
     {
         while (true)
         {
-            // speedRange is a Vector2Int, so this is the float overload and returns any fractional
-            // time between x and y seconds.
-            float interval = Random.Range(_data.speedRange.x, _data.speedRange.y);
+            // speedRange is a Vector2Int, so x is cast to take the float overload, which returns any
+            // fractional time between x and y seconds.
+            float interval = Random.Range((float)_data.speedRange.x, _data.speedRange.y);
             yield return new WaitForSeconds(interval);
 
             // Guard against the combat manager being torn down mid-loop (e.g. escape)
@@ -88,7 +90,7 @@ public class EnemyAI : MonoBehaviour
 
         while (true)
         {
-            float interval = Random.Range(_data.speedRange.x, _data.speedRange.y);
+            float interval = Random.Range((float)_data.speedRange.x, _data.speedRange.y);
             yield return new WaitForSeconds(interval);
 
             if (CombatManager.Instance == null || CharacterManager.Instance == null) yield break;

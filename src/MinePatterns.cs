@@ -289,7 +289,7 @@ public static class MinePatterns
             },
             blinkGroupA = new List<Vector2Int>
             {
-                new Vector2Int(0, 0), new Vector2Int(0, 2), new Vector2Int(2, 0),
+                new Vector2Int(0, 0), new Vector2Int(2, 0),
             },
         };
 

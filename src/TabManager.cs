@@ -87,6 +87,8 @@ public class TabManager : MonoBehaviour {
 
         if (_mergeQueue.Count > 0) {
             TryShowNextMerge();
+            // During combat the rest stay queued, so the page before comes back meanwhile.
+            if (!_mergePopupOpen) ReturnToPreviousTab();
         } else {
             ReturnToPreviousTab();
         }

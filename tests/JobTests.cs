@@ -177,6 +177,13 @@ public class JobTests
         string result = play.Do("key d", "key s", "key s", "key d", "show");
         Assert.Contains("Text: \"MISS\"", result);
         Assert.Equal(5, play.Stats.currentHP);
+
+        // A player who stays on the start cell is not hit when a blinking group arms.
+        Play.Data.Golem.minePatternIds = new[] { 17 };
+        play.Do("wait 1.6");
+        play.PlayerTurn(null);
+        Assert.DoesNotContain("HIT!", play.Do("wait 3.1", "wait 1.2", "show"));
+        Assert.Equal(5, play.Stats.currentHP);
     }
 
     [Fact]
@@ -244,6 +251,7 @@ public class JobTests
         page = play.Do("click Leather Armor", "click Equip", "show");
         Assert.Equal(1, play.Stats.defense);
         Assert.Matches("Name: \"Leather Armor\"\\s+Icon: image armor_icon\\s+Equipped: \"equipped\"", page);
+        Assert.Contains("\"equippedArmorId\": \"armor\"", play.SaveFile);
         play.Do("click Leather Armor", "click Equip");
         Assert.Equal(0, play.Stats.defense);
         Assert.Null(CharacterManager.Instance.EquippedArmor);

@@ -229,6 +229,22 @@ public class RuleTests
     }
 
     [Fact]
+    public void TheEnemyMovesAfterAnyTimeWithinItsSpeedRange()
+    {
+        using var play = new Play();
+        play.Fight(Play.Data.Slime);
+        Play.Data.Slime.speedRange = new Vector2Int(2, 3);
+        int moves = 0;
+        System.Action<Vector2Int> count = _ => moves++;
+        GameEvents.OnEnemyMoved += count;
+        UnityEngine.Random.InitState(3);
+        play.Do("click Attack", "wait 6.2");
+        GameEvents.OnEnemyMoved -= count;
+        // Whole seconds only would have moved it at 2, 4 and 6 s.
+        Assert.Equal(2, moves);
+    }
+
+    [Fact]
     public void TheShopWeighsByRarityAtLevelOneAndEvenlyFromLevelEleven()
     {
         using var play = new Play();
