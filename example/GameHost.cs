@@ -100,9 +100,8 @@ public class GameHost
             .Where(c => c.activeInHierarchy).ToList();
         string parts = Describe(go);
         // A bar of plain image segments shows on one line.
-        if (children.Count > 0 && children.All(c => c.transform.childCount == 0 && Describe(c).StartsWith("image ")
-                && c.GetComponent<Button>() == null) && children.Select(c => c.GetComponent<Image>().sprite?.name).Distinct().Count() == 1
-            && children.Count > 2)
+        if (children.Count > 2 && children.All(c => c.transform.childCount == 0 && Describe(c).StartsWith("image ")
+                && c.GetComponent<Button>() == null) && children.Select(c => c.GetComponent<Image>().sprite?.name).Distinct().Count() == 1)
         {
             Say($"{new string(' ', depth * 2)}{go.name}: {children.Count} x {children[0].GetComponent<Image>().sprite?.name} ["
                 + string.Join(" ", children.Select(c => ColorName(c.GetComponent<Image>().color))) + "]");
