@@ -171,8 +171,7 @@ public class CombatManager : MonoBehaviour
         }
 
         bool hit = IsEnemyInPattern();
-        // The cast gives the conditional a delegate type; two bare method groups have none.
-        _combatCoroutine = StartCoroutine(ShowResultThenContinue(hit, hit ? (System.Action)OnPlayerHit : OnPlayerMiss));
+        _combatCoroutine = StartCoroutine(ShowResultThenContinue(hit, hit ? OnPlayerHit : OnPlayerMiss));
     }
 
     private void OnPlayerHit()
@@ -371,7 +370,7 @@ public class CombatManager : MonoBehaviour
             hit = hitCells.Contains(CharacterManager.Instance.Stats.gridPosition);
         }
 
-        _combatCoroutine = StartCoroutine(ShowResultThenContinue(hit, hit ? (System.Action)OnEnemyHit : OnEnemyMiss));
+        _combatCoroutine = StartCoroutine(ShowResultThenContinue(hit, hit ? OnEnemyHit : OnEnemyMiss));
     }
 
     private void OnEnemyHit()

@@ -50,7 +50,7 @@ public class ItemData : ScriptableObject
 
     public ItemData GetNextLevel()
     {
-        return (this);
+        return this;
     }
     public enum ConsumeUse
     {
