@@ -36,12 +36,12 @@ public class EnemyData : ScriptableObject
     public bool canFlee = true;
 
     [Header("Boss")]
-    // Boss-kind-specific combat behavior (e.g. Mine Wall) is selected here —
+    // Boss-kind-specific combat behavior (e.g. Minefield) is selected here —
     // every boss is its own EnemyData asset, so this flag is what makes one of
-    // them behave like a Mine Wall boss instead of an ordinary battle.
+    // them behave like a Minefield boss instead of an ordinary battle.
     public CombatStyle combatStyle;
 
-    // Only meaningful for CombatStyle.MineWall — references minefield
+    // Only meaningful for CombatStyle.Minefield — references minefield
     // patterns by ID rather than duplicating per-enemy serialized data.
     public int[] minePatternIds;
 }

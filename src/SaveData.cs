@@ -23,9 +23,9 @@ public class SaveData
     public string equippedArmorId;
 
     /// <summary>
-    /// Holds the enum as an int so it serializes; cast back with (EncounterMode)encounterMode.
+    /// Holds the enum as an int so it serializes; cast back with (GameMode)encounterMode.
     /// </summary>
-    public int encounterMode;   // (EncounterMode)encounterMode
+    public int encounterMode;   // (GameMode)encounterMode
     // UTC ticks of the last save.
     public long lastSavedUtcTicks;
     
