@@ -70,7 +70,7 @@ public class AudioManager : MonoBehaviour
         GameEvents.OnFoodConsumed -= HandleFoodConsumed;
     }
 
-    // New-event handlers. Each delegate signature must match its GameEvents declaration exactly (Action<ItemData,ItemData>, Action<EnemyData,int>, Action).
+    // Event handlers. Each delegate signature must match its GameEvents declaration exactly (Action<ItemData,ItemData>, Action<EnemyData,int>, Action).
     void HandleItemMerged(ItemData a, ItemData b) => Play(sfxMerge);
     void HandleLootAwarded(EnemyData enemy, int coins) => Play(sfxLoot);
     void HandlePlayerDied() => Play(sfxDeath);

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Подписывается на GameEvents.OnItemMerged и показывает вспыпывающее окно с подробностями об объединении.
+/// Subscribes to GameEvents.OnItemMerged and shows a popup with the details of the merge.
 /// </summary>
 public class MergePopupManager : MonoBehaviour
 {
