@@ -93,10 +93,10 @@ public class SettingsManager : MonoBehaviour
 
         //Checkboxes
 
-        // The stored choice is applied to the window first, as the x-ray alpha is above.
+        _checkboxA = PlayerPrefs.GetInt(checkboxAKey, 1) == 1;
+        // The stored choice is applied to the window, as the x-ray alpha is above.
         if (uniWindowController != null)
-            uniWindowController.isTopmost = PlayerPrefs.GetInt(checkboxAKey, 1) == 1;
-        _checkboxA = uniWindowController != null ? uniWindowController.isTopmost : PlayerPrefs.GetInt(checkboxAKey, 1) == 1;
+            uniWindowController.isTopmost = _checkboxA;
         _checkboxB = PlayerPrefs.GetInt(checkboxBKey, 1) == 1;
 
         UpdateCheckboxImage(checkboxAImage, _checkboxA);
